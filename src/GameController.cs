@@ -156,9 +156,9 @@ namespace Game {
                 }
             }
 
-            Camera.main.orthographicSize = Board.BoardCamera.PixelPerfectZoom(3532/Camera.main.aspect);
+            Camera.main.orthographicSize = BoardCamera.PixelPerfectZoom(3532/Camera.main.aspect);
             Camera.main.transform.position =
-                Board.BoardCamera.PixelPerfectPosition(new Vector3(bounds.center.x - 10, 100, bounds.center.z - 10));
+                BoardCamera.PixelPerfectPosition(new Vector3(bounds.center.x - 10, 100, bounds.center.z - 10));
         }
 
         public void DeletePathFromSemaphore(Semaphore semaphore) {
@@ -213,7 +213,7 @@ namespace Game {
         public void Save(string saveName = "savedGame") {
             var bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             var file =
-                File.Create(Path.Combine(Application.persistentDataPath, saveName + ".gd"));
+                File.Create(System.IO.Path.Combine(Application.persistentDataPath, saveName + ".gd"));
             var savedGame = new SavedGame(this);
             bf.Serialize(file, savedGame);
             file.Close();
@@ -223,7 +223,7 @@ namespace Game {
             createRepositories();
             var bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             var file =
-                File.OpenRead(Path.Combine(Application.persistentDataPath, saveName + ".gd"));
+                File.OpenRead(System.IO.Path.Combine(Application.persistentDataPath, saveName + ".gd"));
             var saved = (SavedGame) bf.Deserialize(file);
 
             saved.Load(this);

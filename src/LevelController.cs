@@ -1,5 +1,4 @@
 using System;
-using Assets.Game;
 using Game.Board;
 using Game.Contract;
 using UnityEngine;

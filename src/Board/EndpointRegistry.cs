@@ -93,6 +93,11 @@ namespace Game.Board
             endpoint.Switch = swich;
         }
 
+        internal void RemoveEndpoint(Vector2 point)
+        {
+            endpoints.Remove(point);
+        }
+
         /// <summary>
         /// Creates an empty endpoint on first lookup, so even a query leaves an entry behind.
         /// </summary>

@@ -43,7 +43,7 @@ namespace Game.Hud {
             const int WOBBLE_SPEED = 10;
             const int MAX_WOBBLE_AMPLITUDE = 15;
 
-            float timePassed = Time.realtimeSinceStartup - wobbleStarted;
+            float timePassed = UnityEngine.Time.realtimeSinceStartup - wobbleStarted;
             if (timePassed > TIME) {
                 return;
             }
@@ -59,7 +59,7 @@ namespace Game.Hud {
             canvasGroup.blocksRaycasts = true;
             canvasGroup.interactable = true;
 
-            wobbleStarted = Time.realtimeSinceStartup;
+            wobbleStarted = UnityEngine.Time.realtimeSinceStartup;
             zeroPosition = transform.localPosition;
         }
 

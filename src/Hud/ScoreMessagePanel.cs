@@ -43,7 +43,7 @@ namespace Game.Hud
                     // is the text width plus a 20-unit margin.
                     GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, ScoreMessage.textBounds.extents.x * 2 + 20);
                     // Real time is used so the fade is independent of the game time scale.
-                    animationStarted = Time.realtimeSinceStartup;
+                    animationStarted = UnityEngine.Time.realtimeSinceStartup;
                 }
                 else
                 {
@@ -55,7 +55,7 @@ namespace Game.Hud
         private void Fade()
         {
             const float animationTime = 5;
-            float pass = Time.realtimeSinceStartup - animationStarted;
+            float pass = UnityEngine.Time.realtimeSinceStartup - animationStarted;
             // The message is released here, but this frame still applies alpha, which is below
             // zero at that point.
             if (pass > animationTime)

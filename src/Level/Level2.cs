@@ -4,8 +4,6 @@ using System.Linq;
 using Game.Hud;
 using Game.Railroad;
 using Game.Schedule;
-using Game.Track;
-using Game.Train.Introduction;
 
 namespace Game.Level
 {

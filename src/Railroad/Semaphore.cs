@@ -44,8 +44,8 @@ namespace Game.Railroad
         public override State AllocationState {
             set
             {
-                // Releasing the semaphore back to Idle always makes it acting again.
-                if (value == State.Idle)
+                // Releasing the semaphore back to Free always makes it acting again.
+                if (value == State.Free)
                     IsActing = true;
 
                 base.AllocationState = value;

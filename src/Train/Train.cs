@@ -208,8 +208,8 @@ namespace Game.Train {
                     break;
             }
 
-            // The leading vehicle is the last one when moving UP and the first otherwise.
-            Vehicle firstVehicle = Direction == RailroadDirection.UP ? Vehicles.Last() : Vehicles.First();
+            // The leading vehicle is the last one when moving East and the first otherwise.
+            Vehicle firstVehicle = Direction == RailroadDirection.East ? Vehicles.Last() : Vehicles.First();
             // Speed rules in priority order: no locomotive, any stop reason, no control post in
             // front, shunting ahead, then the head node's limit; the schedule's max speed caps all
             // of them.

@@ -325,7 +325,7 @@ namespace Game.Board.Build
         {
             if (SemaphoreClicked != null)
             {
-                if (SemaphoreClicked.Semaphore.AllocationState != AllocationState.Free)
+                if (SemaphoreClicked.Semaphore.AllocationState != Node.State.Free)
                 {
                     return false;
                 }
@@ -333,7 +333,7 @@ namespace Game.Board.Build
 
             if (TrackClicked != null)
             {
-                if (TrackClicked.Track.AllocationState != AllocationState.Free)
+                if (TrackClicked.Track.AllocationState != Node.State.Free)
                 {
                     Debug.Log("Not free track");
                     return false;
@@ -432,6 +432,37 @@ namespace Game.Board.Build
                 default:
                     throw new InvalidOperationException("Cannot build semaphore here");
             }
+        }
+
+        /// <summary>
+        /// Undoes PlaceSemaphore: the eastern track takes the western track's points and western
+        /// node, and the western track and the semaphore leave the board.
+        /// </summary>
+        private void RemoveSemaphore(GridCell gridCell)
+        {
+            var point = new Vector2(gridCell.Column, gridCell.Row);
+            var semaphore = GameBoard.Endpoints.GetEndpoint(point).Semaphore;
+            var westernTrack = (Track) semaphore.West;
+            var easternTrack = (Track) semaphore.East;
+            var westNode = westernTrack.West;
+
+            var points = new List<Vector2>(westernTrack.BoardTrack.GridTrackPoints);
+            points.AddRange(easternTrack.BoardTrack.GridTrackPoints.Skip(1));
+            GameBoard.Endpoints.RemoveEndpoint(point);
+            westernTrack.BoardTrack.Clear();
+            semaphore.BoardSemaphore.Clear();
+
+            easternTrack.West = westNode;
+            if (westNode != null)
+            {
+                westNode.RemoveEast(westernTrack);
+                westNode.AddEast(easternTrack);
+            }
+
+            easternTrack.BoardTrack.InitTrack(points);
+            easternTrack.SetName(points.First().x, points.First().y, points.Last().x, points.Last().y);
+            easternTrack.BoardTrack.Refresh();
+            gridCell.SetContent(GridCell.ContentType.TrackHorizontal);
         }
 
         /// <summary>

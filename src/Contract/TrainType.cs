@@ -1,0 +1,10 @@
+namespace Game.Contract
+{
+    public enum TrainType
+    {
+        FREIGHT,
+        IC,
+        REG,
+        COMMUTER
+    }
+}
