@@ -136,7 +136,10 @@ namespace Game {
         }
 
         public void ShowTrainInfo(ScheduledTrain scheduledTrain) {
-            Debug.Log("TODO show scheduled train info");
+            Train.Train train;
+            if (TrainController.TrainHistory.TryGetValue(scheduledTrain, out train) && train != null && !train.Disposed) {
+                detailPanel.ShowTrain(train);
+            }
         }
 
         public void HideDetailPanel() {

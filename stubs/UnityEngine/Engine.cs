@@ -41,7 +41,7 @@ namespace UnityEngine
                 if (!behaviour.started && IsRunning(behaviour))
                 {
                     behaviour.started = true;
-                    Component.SendMessage(behaviour, "Start");
+                    Call(behaviour, "Start");
                 }
             }
 
@@ -49,7 +49,7 @@ namespace UnityEngine
             {
                 if (IsRunning(behaviour))
                 {
-                    Component.SendMessage(behaviour, "Update");
+                    Call(behaviour, "Update");
                 }
             }
 
@@ -57,7 +57,7 @@ namespace UnityEngine
             {
                 if (IsRunning(behaviour))
                 {
-                    Component.SendMessage(behaviour, "LateUpdate");
+                    Call(behaviour, "LateUpdate");
                 }
             }
 
@@ -66,7 +66,7 @@ namespace UnityEngine
                 invokes.Remove(invoke);
                 if (invoke.Target != null)
                 {
-                    Component.SendMessage(invoke.Target, invoke.Method);
+                    Call(invoke.Target, invoke.Method);
                 }
             }
 
@@ -109,13 +109,28 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// As in Unity, an exception in one script is logged and the frame goes on.
+        /// </summary>
+        private static void Call(MonoBehaviour behaviour, string message)
+        {
+            try
+            {
+                Component.SendMessage(behaviour, message);
+            }
+            catch (System.Reflection.TargetInvocationException e)
+            {
+                Debug.LogError(e.InnerException);
+            }
+        }
+
         private static void SendUpwards(GameObject gameObject, string message)
         {
             for (var t = gameObject.transform; t != null; t = t.parent)
             {
                 foreach (var behaviour in t.gameObject.components.OfType<MonoBehaviour>().ToList())
                 {
-                    Component.SendMessage(behaviour, message);
+                    Call(behaviour, message);
                 }
             }
         }

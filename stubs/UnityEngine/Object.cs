@@ -116,7 +116,7 @@ namespace UnityEngine
         /// </summary>
         private static void CopyFields(Object from, Object to, Dictionary<Object, Object> copies)
         {
-            for (var type = from.GetType(); type != typeof(MonoBehaviour) && type != typeof(Behaviour) && type != typeof(Component); type = type.BaseType)
+            for (var type = from.GetType(); type != typeof(Object); type = type.BaseType)
             {
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {

@@ -65,14 +65,17 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        public Mesh mesh = new Mesh();
+        public Mesh mesh { get; set; } = new Mesh();
     }
 
     public class Renderer : Component
     {
         public bool enabled = true;
 
-        public Material material = new Material();
+        /// <summary>
+        /// Each renderer has a material of its own.
+        /// </summary>
+        public Material material { get; } = new Material();
 
         /// <summary>
         /// The mesh's bounds at the renderer's position; empty at its position without a mesh.
@@ -107,6 +110,7 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
+        [SerializeField]
         private Vector3[] positions = new Vector3[0];
 
         public int positionCount
