@@ -114,7 +114,7 @@ namespace Host
             Vector3 target;
             if (words[1] == "train")
             {
-                var train = scene.GameBoard.GetComponentsInChildren<BoardTrain>().First(t => t.Train.Schedule.ReportingNumber == words[2]);
+                var train = scene.GameBoard.GetComponentsInChildren<BoardTrain>().First(t => t.Train.Schedule.ReportingNumber == string.Join(" ", words.Skip(2)));
                 var mesh = train.GetComponentInChildren<MeshCollider>();
                 target = mesh.transform.position + mesh.sharedMesh.bounds.center;
             }
