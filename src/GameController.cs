@@ -244,6 +244,7 @@ namespace Game {
         public void ClearBoard() {
             RoutingController.Clear();
             TrainController.Clear();
+            ContractController.Clear();
             Interlocking.Clear();
             Timetable.Clear();
             Interlocking.Clear();

@@ -47,8 +47,8 @@ namespace Game.Contract
             if (disabled)
                 return;
 
-            // A station that has tracks but no weights stops contract creation for the rest of the
-            // session; the flag is never cleared.
+            // A station that has tracks but no weights stops contract creation until the board is
+            // cleared for another level.
             if (GameBoard.Stations.Values.Any(station => station.Tracks.Any() && station.Weights.Any() == false))
             {
                 var somethingElse = GameBoard.Stations.Values.Where(station => station.Weights.Any() == false).Select(station => station.Name).ToArray();
@@ -83,6 +83,16 @@ namespace Game.Contract
                     NewContract();
                 }
             }
+        }
+
+        /// <summary>
+        /// Drops the contracts of the level being left, so the next level starts afresh.
+        /// </summary>
+        public void Clear()
+        {
+            Contracts.Clear();
+            disabled = false;
+            initialized = false;
         }
 
         /// <summary>
