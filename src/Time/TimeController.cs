@@ -40,12 +40,8 @@ namespace Game.Time {
 
             TimeInfo.SetTime(CurrentTimeOfDay);
             
-            // A modal dialog forces the multiplier to 0; closing it restores normal speed, not the
-            // speed chosen before.
-            if (!ModalDialog.IsEnabled() && timeMultiplier == 0) {
-                timeMultiplier = TimeNormalMultiplier;
-            }
-
+            // A modal dialog forces the multiplier to 0; closing it restores normal speed (through
+            // its buttons), not the speed chosen before. A clock stopped otherwise stays stopped.
             if (ModalDialog.IsEnabled()) {
                 timeMultiplier = 0;
             }
