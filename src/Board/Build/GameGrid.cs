@@ -103,6 +103,13 @@ namespace Game.Board.Build
 
         public void LoadLevel(LevelData levelData)
         {
+            // The cells of the level loaded before leave with it, so they catch no clicks.
+            if (cells != null)
+            {
+                cells.ForEach(row => row.ForEach(cell => Destroy(cell.gameObject)));
+                Destroy(voidCell.gameObject);
+            }
+
             cells = new GridCell[levelData.LevelRows][];
             for (int row = 0; row < levelData.LevelRows; row++)
             {
