@@ -12,6 +12,18 @@ namespace Tests
     {
         public static string Run(params string[] commands)
         {
+            using (var process = Start())
+            {
+                var output = process.StandardOutput.ReadToEndAsync();
+                process.StandardInput.Write(string.Join("\n", commands) + "\n");
+                process.StandardInput.Close();
+                Assert.True(process.WaitForExit(300000), "the start did not end");
+                return output.Result;
+            }
+        }
+
+        internal static Process Start()
+        {
             var testBin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             var configuration = testBin.Parent.Name;
             var root = testBin;
@@ -27,14 +39,7 @@ namespace Tests
                 RedirectStandardOutput = true,
                 UseShellExecute = false
             };
-            using (var process = Process.Start(start))
-            {
-                var output = process.StandardOutput.ReadToEndAsync();
-                process.StandardInput.Write(string.Join("\n", commands) + "\n");
-                process.StandardInput.Close();
-                Assert.True(process.WaitForExit(300000), "the start did not end");
-                return output.Result;
-            }
+            return Process.Start(start);
         }
 
         /// <summary>
@@ -47,6 +52,53 @@ namespace Tests
             start += command.Length + 3;
             var end = output.IndexOf("\n> ", start - 1, StringComparison.Ordinal);
             return end < 0 ? output.Substring(start) : output.Substring(start, end - start + 1);
+        }
+
+        /// <summary>
+        /// The text after the command was given for the time-th time (from 1), up to the next
+        /// command.
+        /// </summary>
+        public static string After(this string output, string command, int time)
+        {
+            var parts = output.Split("> " + command + "\n");
+            Assert.True(parts.Length > time, "no command " + command + " the " + time + ". time");
+            var end = ("\n" + parts[time]).IndexOf("\n> ", StringComparison.Ordinal);
+            return end < 0 ? parts[time] : parts[time].Substring(0, end);
+        }
+    }
+
+    /// <summary>
+    /// One start played a step at a time, for a player who reads the screen before the next step
+    /// (the contracts are drawn at random).
+    /// </summary>
+    public sealed class Session : IDisposable
+    {
+        // The start answers an unknown command with a line of its own, which marks the end of a step.
+        private const string Mark = "Unknown command: step";
+
+        private readonly Process process = Play.Start();
+
+        public string Step(params string[] commands)
+        {
+            process.StandardInput.Write(string.Join("\n", commands) + "\nstep\n");
+            process.StandardInput.Flush();
+            var output = new StringWriter();
+            string line;
+            while ((line = process.StandardOutput.ReadLine()) != Mark)
+            {
+                Assert.True(line != null, "the start ended");
+                output.Write(line + "\n");
+            }
+
+            return output.ToString();
+        }
+
+        public void Dispose()
+        {
+            process.StandardInput.Close();
+            process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            process.Dispose();
         }
     }
 }
