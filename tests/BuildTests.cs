@@ -52,5 +52,40 @@ namespace Tests
             Assert.Contains("Node:Track:4:0-13:0: Free, active, Normal", output.After("nodes Track:4"));
             Assert.Contains("Node:Track:13:0-18:0: Free, active, PossibleRouteDestination", output.After("nodes Track:13"));
         }
+
+        /// <summary>
+        /// The contract's origin is drawn at random, so the player reads it first. Trains set off
+        /// from West Border eastward (a sink lies west of its platforms) and from the others
+        /// westward; the track is built to the neighbouring station on that side.
+        /// </summary>
+        [Fact]
+        public void AContractsPrototypeIsRoutedOverTrackBuiltFromItsPlatform()
+        {
+            var names = new[] { "West Border", "Alder", "Birch", "Cedar", "East Border" };
+            var ends = new (int West, int East)[] { (0, 4), (13, 18), (27, 32), (41, 46), (55, 60) };
+            Func<int, string> platform = station => $"Node:Track:{ends[station].West}:0-{ends[station].East}:0";
+
+            using (var game = new Session())
+            {
+                var details = game.Step("load campaign", "button Continue", "wait 1", "button OpenContract", "show");
+                var number = Regex.Match(details, @"contract details: #(\d{3})").Groups[1].Value;
+                var origin = Array.IndexOf(names, Regex.Match(details, @"contract details: .*\n  (.+?)  ").Groups[1].Value);
+                var next = origin == 0 ? 1 : origin - 1;
+                var (west, east) = (Math.Min(origin, next), Math.Max(origin, next));
+
+                game.Step("button Buy", "point " + platform(west), "click", "point " + platform(east), "click", "button Buy",
+                    "button Build", $"point cell 0 {ends[west].East}", "click", $"point cell 0 {ends[east].West}", "click", "button Build");
+                var spawned = game.Step("button OpenContract", "button Track1", "wait 30", "trains");
+                var signal = origin == 0 ? $"Node:Semaphore:{ends[0].East}:0" : $"Node:Semaphore:{ends[origin].West}:0";
+                var routed = game.Step("point " + signal, "click", "point " + platform(next), "click", "nodes");
+                var moved = game.Step("button TimeFaster", "wait 10", "trains");
+
+                Assert.Contains($"Fr{number}0: {platform(origin)} at", spawned);
+                Assert.Matches(@"Node:Track:\d+: Allocated", routed);
+                Assert.Contains(platform(next) + ": Allocated", routed);
+                Assert.DoesNotContain($"Fr{number}0: {platform(origin)}", moved);
+                Assert.True(!moved.Contains($"Fr{number}0:") || moved.Contains($"Fr{number}0: {platform(next)} at"), moved);
+            }
+        }
     }
 }

@@ -22,20 +22,24 @@ namespace Tests
             return Regex.Matches(trains, @"Fr(\d{3})0: ").Select(match => match.Groups[1].Value).ToArray();
         }
 
+        /// <summary>
+        /// The first tutorial's welcome dialog is still open, so the clock stands; a new contract
+        /// may still be drawn in the first frame (one chance in 160), besides the two given.
+        /// </summary>
         [Fact]
         public void DebugStartsWithTwoContractsAndTheirPrototypesShowsThemAndOffersMoreLater()
         {
-            var output = Play.Run(OnDebug, "trains", "show", "button OpenContract", "show",
-                Faster, Faster, Faster, Faster, "trains");
+            var output = Play.Run("load debug", "wait 0.1", "trains", "show", "button OpenContract", "show",
+                "button Continue", Faster, Faster, Faster, Faster, "trains");
 
             var atStart = Prototypes(output.After("trains", 1));
-            Assert.Equal(2, atStart.Length);
+            Assert.InRange(atStart.Length, 2, 3);
             var shown = Regex.Match(output.After("show", 1), @"contract info: Contract #(\d{3})").Groups[1].Value;
-            Assert.Contains(shown, atStart);
+            Assert.Equal(atStart[0], shown);
             var details = output.After("show", 2);
             Assert.Contains("contract details: #" + shown + ", Freight train, Max speed: 80 km/h", details);
             Assert.InRange(Regex.Matches(details, "passing|stops for 1 min").Count, 2, 3);
-            Assert.True(Prototypes(output.After("trains")).Length > 2);
+            Assert.True(Prototypes(output.After("trains", 2)).Length > atStart.Length);
         }
 
         [Fact]
@@ -45,12 +49,14 @@ namespace Tests
                 "button OpenContract", "button Reject", "show", "trains");
 
             var first = Regex.Match(output.After("show", 1), @"Contract #(\d{3})").Groups[1].Value;
-            var second = Prototypes(output.After("trains", 1)).Single(number => number != first);
-            Assert.Contains("contract info: Contract #" + second, output.After("show", 2));
+            var second = Regex.Match(output.After("show", 2), @"Contract #(\d{3})").Groups[1].Value;
+            Assert.Contains("Fr" + first + "0:", output.After("trains", 1));
+            Assert.Contains("Fr" + second + "0:", output.After("trains", 1));
+            Assert.NotEqual(first, second);
             Assert.DoesNotContain("Fr" + first + "0:", output.After("trains", 2));
             Assert.Contains("Fr" + second + "0:", output.After("trains", 2));
-            Assert.DoesNotContain("#" + second, output.After("show"));
-            Assert.DoesNotContain("Fr" + second + "0:", output.After("trains"));
+            Assert.DoesNotContain("#" + second, output.After("show", 3));
+            Assert.DoesNotContain("Fr" + second + "0:", output.After("trains", 3));
         }
 
         /// <summary>
