@@ -191,6 +191,7 @@ namespace Game {
             private readonly Time.TimeController.SavedTimeController savedTimeController;
             private readonly Timetable.SavedTimetable savedTimetable;
             private readonly NodeRepository.SavedNodeRepository savedNodeRepository;
+            private readonly ScheduledTrainRepository.SavedScheduledTrainRepository savedScheduledTrainRepository;
 
             public SavedGame(GameController gameController) {
                 savedInterlocking = new Interlocking.SavedInterlocking(gameController.Interlocking);
@@ -200,12 +201,14 @@ namespace Game {
                 savedTimeController = new Time.TimeController.SavedTimeController(gameController.TimeController);
                 savedTimetable = new Timetable.SavedTimetable(gameController.Timetable);
                 savedNodeRepository = new NodeRepository.SavedNodeRepository(NodeRepository);
+                savedScheduledTrainRepository = new ScheduledTrainRepository.SavedScheduledTrainRepository(ScheduledTrainRepository);
             }
 
             public void Load(GameController gameController) {
                 savedLevelController.Load(gameController.LevelController);
                 savedInterlocking.Load(gameController.Interlocking);
                 savedTimeController.Load(gameController.TimeController);
+                savedScheduledTrainRepository.Load(ScheduledTrainRepository, gameController.TrainController);
                 savedTrainController.Load(gameController.TrainController);
                 savedTimetable.Load(gameController.Timetable);
                 savedContractController.Load(gameController.ContractController);
