@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public struct Resolution
     {
-        public int width;
         public int height;
     }
 
@@ -15,7 +14,7 @@ namespace UnityEngine
 
         public static int height => 1080;
 
-        public static Resolution currentResolution => new Resolution { width = width, height = height };
+        public static Resolution currentResolution => new Resolution { height = height };
     }
 
     public class Camera : Behaviour

@@ -14,8 +14,6 @@ namespace UnityEngine
 
         public Transform transform => gameObject.transform;
 
-        public string tag => gameObject.tag;
-
         public T GetComponent<T>()
         {
             return gameObject.GetComponent<T>();

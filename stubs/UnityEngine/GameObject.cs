@@ -18,10 +18,6 @@ namespace UnityEngine
         public int layer;
         public bool isStatic;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -36,8 +32,6 @@ namespace UnityEngine
         public bool activeSelf { get; private set; }
 
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-
-        public GameObject gameObject => this;
 
         public void SetActive(bool value)
         {

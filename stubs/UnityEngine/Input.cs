@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None,
         Space,
         A,
         D,
@@ -18,7 +17,6 @@ namespace UnityEngine
     {
         private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
         private static readonly HashSet<int> buttonsUp = new HashSet<int>();
         private static float scroll;
 
@@ -27,8 +25,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => held.Contains(key);
 
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
 
         public static bool GetMouseButtonUp(int button) => buttonsUp.Contains(button);
 
@@ -60,7 +56,6 @@ namespace UnityEngine
         public static void ReleaseKey(KeyCode key)
         {
             held.Remove(key);
-            up.Add(key);
         }
 
         public static void ReleaseMouseButton(int button)
@@ -81,7 +76,6 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             down.Clear();
-            up.Clear();
             buttonsUp.Clear();
             scroll = 0;
         }

@@ -20,7 +20,7 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
 
-        public float distance { get; internal set; }
+        internal float distance { get; set; }
     }
 
     public class Collider : Component
@@ -61,7 +61,7 @@ namespace UnityEngine
 
     public static class LayerMask
     {
-        private static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "BuildGrid" };
+        private static readonly string[] names = { "Default", "BuildGrid" };
 
         public static int NameToLayer(string layerName)
         {
