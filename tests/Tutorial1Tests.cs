@@ -88,6 +88,22 @@ namespace Tests
         }
 
         [Fact]
+        public void PlayedToItsEndTheTutorialLoadsTheSecondOne()
+        {
+            var output = Play.Run(ToFirstStop,
+                "point Node:Semaphore:18:3", "click", "point Node:Track:28:3-33:3", "click",
+                "key Space", "key Space", "wait 30",
+                "point Node:Semaphore:18:2", "click", "point Node:Track:28:3-33:3", "click",
+                "point Node:Semaphore:4:3", "click right", "point Node:Semaphore:18:2", "click right",
+                "point Node:Semaphore:28:3", "click", "point Node:Track:13:3-18:3", "click",
+                "point Node:Semaphore:28:3", "click right", "show");
+
+            Assert.Contains("Loading level: tutorial2", output.After("click right"));
+            Assert.Contains("level: tutorial2", output.After("show"));
+            Assert.Contains("route from Iron Falls to Minestown", output.After("show"));
+        }
+
+        [Fact]
         public void WasdMoveAndTheWheelZoomsTheCamera()
         {
             var output = Play.Run("point 1632 288", "hold D", "wait 0.5", "release D", "point 1632 288",
