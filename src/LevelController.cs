@@ -44,6 +44,9 @@ namespace Game
             if (CurrentLevel != null)
             {
                 GameController.ClearBoard();
+                // The previous level's listeners go with its board, so a tutorial left midway does
+                // not act on the new level.
+                EventManager.Clear();
             }
 
             var loadedLevel = LoadLevelCore(levelName);
