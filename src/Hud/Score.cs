@@ -93,6 +93,7 @@ namespace Game.Hud
                     var minus = SecondsForPoint;
                     NewMessage(train, $"{train.Schedule.ReportingNumber}: -{minus} for missing {scheduledStop.Station.Name}");
                     Minus(minus);
+                    UpdateText();
                     // This return only ends the lambda for the current visit; the loop continues
                     // with the next one.
                     return;
