@@ -66,7 +66,7 @@ namespace Game.Level
         {
             gameController.GameBoard.ActivateAll();
 
-            var track241 = nodeRepository.GetNodeByName("Node:Track:241");
+            var track241 = nodeRepository.GetNodeByName("Node:Track:60:10-65:10");
             gameController.DisplayBoardDialog(track241.GetBoardNode().GetPosition(),
                 "Create path for this train to its next station. Be aware of the correct platform.");
             EventManager.StartListening("trainStopped", TrainStopped);
@@ -163,7 +163,7 @@ namespace Game.Level
 
         private void TrainDetached(object[] args)
         {
-            var track70= nodeRepository.GetNodeByName("Node:Track:70");
+            var track70= nodeRepository.GetNodeByName("Node:Track:11:9-16:9");
 
             timeController.TimeNormal();
             gameController.DisplayBoardDialog(track70.GetBoardNode().GetPosition(),
@@ -177,18 +177,18 @@ namespace Game.Level
         {
             var locomotive = (Train.Train)args[0];
 
-            // Step 7 is the locomotive stopping with its head on track 70, the first shunting
-            // segment.
-            if (step == 7 && locomotive.Head.Name == "Node:Track:70")
+            // Step 7 is the locomotive stopping with its head on the first shunting segment, west of
+            // Central.
+            if (step == 7 && locomotive.Head.Name == "Node:Track:11:9-16:9")
             {
-                var track184 = nodeRepository.GetNodeByName("Node:Track:184");
+                var track184 = nodeRepository.GetNodeByName("Node:Track:50:11-55:11");
 
                 timeController.TimeNormal();
                 gameController.DisplayBoardDialog(track184.GetBoardNode().GetPosition(),
                     "Now send the locomotive to opposite shunting segemnt. Don't forget the locomotive is facing the opposite direction so you need to reverse it by the right click.");
                 step++;
             }
-            else if(step == 8 && locomotive.Head.Name == "Node:Track:184")
+            else if(step == 8 && locomotive.Head.Name == "Node:Track:50:11-55:11")
             {
                 timeController.TimeNormal();
                 gameController.DisplayBoardDialog(locomotive.Head.GetBoardNode().GetPosition(),
