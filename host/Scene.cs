@@ -341,7 +341,7 @@ namespace Host
             var semaphore = Prefab<BoardSemaphore>("BoardSemaphore");
             semaphore.gameObject.AddComponent<SpriteRenderer>();
             var collider = semaphore.gameObject.AddComponent<BoxCollider>();
-            collider.size = new Vector3(40, 1, 60);
+            collider.size = new Vector3(40, 0, 60);
             semaphore.generalMainSemaphoreSprite = new Sprite();
             semaphore.levelOneMainSemaphoreSprite = new Sprite();
             semaphore.generalShuntingSemaphoreSprite = new Sprite();
@@ -387,7 +387,7 @@ namespace Host
         {
             var cell = Prefab<GridCell>("GridCell");
             cell.gameObject.layer = LayerMask.NameToLayer("BuildGrid");
-            cell.gameObject.AddComponent<BoxCollider>().size = new Vector3(96, 1, 96);
+            cell.gameObject.AddComponent<BoxCollider>().size = new Vector3(96, 0, 96);
             cell.gameObject.AddComponent<MeshFilter>();
             cell.MeshRenderer = cell.gameObject.AddComponent<MeshRenderer>();
             cell.DebugText = Text3D(cell.gameObject, "DebugText");

@@ -22,14 +22,14 @@ namespace Tests
                 // Central #3 into the opposite one
                 "point Node:Semaphore:30:7", "click", "point Node:Track:11:9-16:9", "click",
                 "key Space", "key Space", "wait 8", "trains", "show",
-                "point 1108 880", "click right",
+                "point train Lo000", "click right",
                 "point Node:Semaphore:16:9", "click", "point Node:Track:30:8-35:8", "click",
                 "point Node:Track:50:11-55:11", "click",
                 "key Space", "key Space", "wait 8", "trains", "show",
                 // a shunting route back onto the occupied platform, the locomotive reversed, coupling
                 "point Node:Semaphore:50:11", "click", "hold LeftControl", "wait 0.1",
                 "point 3300 672", "click", "release LeftControl", "nodes Track:30:7",
-                "point 5224 1056", "click right", "show",
+                "point train Lo000", "click right", "show",
                 "key Space", "key Space", "wait 6", "trains", "show",
                 // the final run
                 "point Node:Semaphore:35:7", "click", "point Node:Track:67:2-72:2", "click",
