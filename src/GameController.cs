@@ -245,7 +245,9 @@ namespace Game {
         }
 
         public void ClearBoard() {
-            RoutingController.Clear();
+            // The selection is dropped with its highlights, since pooled board objects keep their
+            // state for the next level.
+            RoutingController.ClearSelection();
             TrainController.Clear();
             Interlocking.Clear();
             Timetable.Clear();

@@ -48,5 +48,17 @@ namespace Tests
             var end = output.IndexOf("\n> ", start - 1, StringComparison.Ordinal);
             return end < 0 ? output.Substring(start) : output.Substring(start, end - start + 1);
         }
+
+        /// <summary>
+        /// The text after the command was given for the time-th time (from 1), up to the next
+        /// command.
+        /// </summary>
+        public static string After(this string output, string command, int time)
+        {
+            var parts = output.Split("> " + command + "\n");
+            Assert.True(parts.Length > time, "no command " + command + " the " + time + ". time");
+            var end = ("\n" + parts[time]).IndexOf("\n> ", StringComparison.Ordinal);
+            return end < 0 ? parts[time] : parts[time].Substring(0, end);
+        }
     }
 }

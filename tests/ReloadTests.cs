@@ -1,0 +1,25 @@
+using Xunit;
+
+namespace Tests
+{
+    public class ReloadTests
+    {
+        [Fact]
+        public void AScriptReloadKeepsTheLevelClockTrainsRoutesAndActiveNodes()
+        {
+            var output = Play.Run("button Skip", "button Continue", "key Space", "key Space", "wait 20",
+                "point Node:Semaphore:5:10", "click", "point Node:Track:30:10-35:10", "click", "point 3000 1400", "click right",
+                "key Space", "wait 3",
+                "show", "trains", "nodes", "reload", "show", "trains", "nodes", "wait 3", "trains");
+
+            Assert.Contains("After Assembly Reload", output);
+            Assert.Equal(output.After("show", 1), output.After("show", 2));
+            Assert.Equal(output.After("trains", 1), output.After("trains", 2));
+            Assert.Equal(output.After("nodes", 1), output.After("nodes", 2));
+            Assert.Contains("level: level1", output.After("show", 2));
+            Assert.Contains("Node:Track:30:10-35:10: Allocated, active", output.After("nodes", 2));
+            Assert.Contains("Os1811: Node:Track:0:10-5:10 at 451.2, 15 km/h, East", output.After("trains", 2));
+            Assert.Contains("Os1811: Node:Track:0:10-5:10 at 468.5, 26 km/h, East", output.After("trains", 3));
+        }
+    }
+}
