@@ -43,10 +43,10 @@ namespace Game
             // nothing to remove.
             if (CurrentLevel != null)
             {
-                GameController.ClearBoard();
                 // The previous level's listeners go with its board, so a tutorial left midway does
-                // not act on the new level.
+                // not act on the new level; clearing the board then lets the contracts listen anew.
                 EventManager.Clear();
+                GameController.ClearBoard();
             }
 
             var loadedLevel = LoadLevelCore(levelName);

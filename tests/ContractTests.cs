@@ -13,8 +13,7 @@ namespace Tests
     {
         private const string OnDebug = "load debug\nbutton Continue\nwait 1";
 
-        // The first train to stop at a signal after the first tutorial resets the clock to normal
-        // speed (its tutorial still listens), so the fastest speed is chosen again now and then.
+        // The fastest speed, chosen for each stretch of waiting.
         private const string Faster = "button TimeFaster\nwait 20";
 
         private static string[] Prototypes(string trains)

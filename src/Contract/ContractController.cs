@@ -86,13 +86,16 @@ namespace Game.Contract
         }
 
         /// <summary>
-        /// Drops the contracts of the level being left, so the next level starts afresh.
+        /// Drops the contracts of the level being left, so the next level starts afresh. The
+        /// disposed trains are listened to anew (once), since a level load drops all listeners.
         /// </summary>
         public void Clear()
         {
             Contracts.Clear();
             disabled = false;
             initialized = false;
+            EventManager.StopListening("trainDisposed", ScheduleFromPrototype);
+            EventManager.StartListening("trainDisposed", ScheduleFromPrototype);
         }
 
         /// <summary>
