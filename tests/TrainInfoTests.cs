@@ -1,0 +1,20 @@
+using Xunit;
+
+namespace Tests
+{
+    public class TrainInfoTests
+    {
+        [Fact]
+        public void TheConversionButtonOpensTheFollowUpServiceOnceItRuns()
+        {
+            var output = Play.Run("button Skip", "button Continue", "key Space", "key Space", "wait 20",
+                "point train Os1811", "click", "button ConvertTo", "show",
+                "point Node:Semaphore:5:10", "click", "point Node:Track:30:10-35:10", "click", "point 3000 1400", "click right",
+                "wait 25", "button ConvertTo", "show");
+
+            Assert.Contains("train details: Os1811", output.After("show", 1));
+            Assert.Contains("Train will change to <b>Os2621</b> in the last station.", output.After("show", 1));
+            Assert.Contains("train details: Os2621, 0 / 100 km/h, stopped at station", output.After("show", 2));
+        }
+    }
+}
