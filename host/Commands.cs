@@ -86,6 +86,8 @@ namespace Host
                     scene.LevelController.LoadLevel(argument);
                     break;
                 case "reload":
+                    // a script reload drops the listeners with the old scripts
+                    EventManager.Clear();
                     scene.GameController.OnBeforeAssemblyReload();
                     scene.GameController.OnAfterAssemblyReload();
                     break;
@@ -155,6 +157,10 @@ namespace Host
             else if (!button.gameObject.activeInHierarchy)
             {
                 Console.WriteLine("Button " + name + " is not shown");
+            }
+            else if (!button.enabled || button.GetComponent<Graphic>() is { enabled: false })
+            {
+                Console.WriteLine("Button " + name + " is not enabled");
             }
             else if (!button.IsInteractable())
             {

@@ -167,7 +167,8 @@ namespace Host
             TrainInfo.convertInfo = Text(TrainInfo.gameObject, "ConvertInfo");
             TrainInfo.destinations = Child(TrainInfo.gameObject, "Destinations");
             TrainInfo.detach = ButtonOn(TrainInfo.gameObject, "Detach", TrainController.DetachLocomotive);
-            ButtonOn(TrainInfo.convertInfo.gameObject, "ConvertTo", TrainInfo.ConvertToClicked);
+            // the conversion text is the button's graphic
+            Register("ConvertTo", TrainInfo.convertInfo.gameObject.AddComponent<Button>(), TrainInfo.ConvertToClicked);
 
             Hidden(ContractDetails.gameObject.AddComponent<CanvasGroup>());
             ContractDetails.destinationLinePrefab = destinationLine;

@@ -97,8 +97,8 @@ namespace Game
             }
 
             /// <summary>
-            /// Conversion references are not restored here; the loaded train has no conversion
-            /// links.
+            /// Conversion references are not restored here but in LoadConversions, once every
+            /// train is in the repository.
             /// </summary>
             public ScheduledTrain Load(TrainController trainController)
             {
@@ -112,6 +112,13 @@ namespace Game
                                Contract = contractToSet
                            };
                 return scheduledTrain;
+            }
+
+            public void LoadConversions()
+            {
+                ScheduledTrain scheduledTrain = GameController.ScheduledTrainRepository.GetTrainByName (reportingNumber);
+                scheduledTrain.ConvertsTo = convertsTo != null ? convertsTo.Load () : null;
+                scheduledTrain.ConvertsFrom = convertsFrom != null ? convertsFrom.Load () : null;
             }
         }
 
@@ -133,6 +140,7 @@ namespace Game
             {
                 scheduledTrainRepository.Clear();
                 scheduledTrainRepository.SetTrains(savedTrains.Select(train => train.Load(trainController)).ToList());
+                savedTrains.ForEach(train => train.LoadConversions());
             }
         }
     }

@@ -69,8 +69,13 @@ namespace Game
                         return train;
                     })
                     .ToList();
-                // History entries are overwritten only for trains that are on the board; entries
-                // for other schedules are left as they were.
+                // The history is kept, its entries pointed at the loaded schedules; entries are
+                // overwritten only for trains that are on the board.
+                trainController.TrainHistory.ToList().ForEach(entry =>
+                {
+                    trainController.TrainHistory.Remove(entry.Key);
+                    trainController.TrainHistory[GameController.ScheduledTrainRepository.GetTrainByName(entry.Key.ReportingNumber)] = entry.Value;
+                });
                 trainController.waitingForTrack = waitingForTrack.Select(train => train.Load()).ToList();
                 trainController.trains.ForEach(train =>
                 {

@@ -62,10 +62,10 @@ namespace Tests
         /// Eastbound trains take the upper line (platforms 2), westbound ones the lower line
         /// (platforms 1); every section is routed ahead of them. Once they have set off, the
         /// contracts still waiting at their first platform are rejected as they come, so that the
-        /// copies find their platform free.
+        /// copies find their platform free. A script reload on the way keeps the copies coming.
         /// </summary>
         [Fact]
-        public void APrototypeThatLeavesTheBoardIsFollowedByItsCopies()
+        public void APrototypeThatLeavesTheBoardIsFollowedByItsCopiesEvenAcrossAReload()
         {
             var routes = new[]
             {
@@ -77,7 +77,7 @@ namespace Tests
             var rejecting = Enumerable.Repeat("button TimeFaster\nwait 2\nbutton RejectContract\nbutton RejectContract", 12);
 
             var output = Play.Run(new[] { OnDebug, "trains" }.Concat(routes)
-                .Concat(new[] { "button TimeFaster\nwait 8", "button TimeFaster\nwait 8" }).Concat(rejecting)
+                .Concat(new[] { "reload", "button TimeFaster\nwait 8", "button TimeFaster\nwait 8" }).Concat(rejecting)
                 .Concat(new[] { "trains" }).ToArray());
 
             var copy = Regex.Match(output.After("trains"), @"Fr(\d{3})[1-5]: ");

@@ -91,14 +91,16 @@ namespace Tests
         }
 
         [Fact]
-        public void Level1DeductsForDelayBadPlatformAndAMissedStationUntilTheGameIsOver()
+        public void Level1DeductsForDelayBadPlatformAndAMissedStationUntilTheGameIsOverEachAttemptAfresh()
         {
             var output = Play.Run("button Continue", "load level1", "button Continue", "key Space", "key Space", "wait 3",
                 "point Node:Semaphore:5:10", "click", "point Node:Track:30:7-35:7", "click", "wait 24",
                 // Ex81, late, to Central #6 instead of #5, then to West End instead of Coach Yard
                 "point Node:Semaphore:60:9", "click", "point Node:Track:30:5-35:5", "click",
                 "point Node:Semaphore:30:5", "click", "point Node:Track:0:11-5:11", "click",
-                "wait 14", "show", "button Continue", "show");
+                "wait 14", "show", "button Continue", "show",
+                // on the replay Os1811 turns back and misses Central; the time penalty starts from 0
+                "button Continue", "key Space", "key Space", "wait 3", "point train Os1811", "click right", "wait 5", "show");
 
             var shows = output.Split("> show\n");
             Assert.Contains("dialog: Sorry, you have failed.", shows[1]);
@@ -110,6 +112,7 @@ namespace Tests
             Assert.Contains("level: level1", shows[2]);
             Assert.Contains("score: Score: 30", shows[2]);
             Assert.Contains("clock: 07.59:59", shows[2]);
+            Assert.Contains("Os1811: -30 for missing Central\n        Time: -0\n", shows[3]);
         }
 
         [Fact]

@@ -313,6 +313,9 @@ namespace Game.Contract
                 // Swaps in a new list of loaded contracts and then builds a new generator that
                 // refers to this controller.
                 contractController.Contracts = contracts.Select(savedContract => savedContract.Load(contractController.TrainController)).ToList();
+                // A running prototype's schedule loaded a copy of its contract; it is pointed at the
+                // contract held here, so the prototype still gets its copies once it leaves.
+                contractController.Contracts.Where(contract => contract.Prototype != null).ForEach(contract => contract.Prototype.Schedule.Contract = contract);
 
                 contractController.contractGenerator = new ContractGenerator(contractController);
             }

@@ -42,14 +42,15 @@ namespace Game.Hud
         }
 
         /// <summary>
-        /// Resets score, messages and the time baseline; must run after the level is set, because
-        /// visibility follows ScoringEnabled at this moment.
+        /// Resets score, messages, the time penalty and its baseline; must run after the level is
+        /// set, because visibility follows ScoringEnabled at this moment.
         /// </summary>
         public void InitScore(int score, int initialTime)
         {
             this.score = score;
             scoreMessages.Clear();
             ScoreMessagePanel.ClearMessages();
+            PenalizationFromTime = 0;
             // The time penalty is counted from this baseline, so passing the current play time
             // avoids charging time already played.
             lastTimeInSeconds = initialTime;

@@ -520,19 +520,25 @@ namespace Game.Schedule
         public class SavedTimetable
         {
             /// <summary>
-            /// Only the dispatch position is saved; the train list must be restored in the same
-            /// sorted order for it to point at the same train.
+            /// The trains are saved as reporting numbers in their current order, so the dispatch
+            /// position points at the same train once they are taken from the loaded repository.
             /// </summary>
+            private readonly List<ScheduledTrain.SavedScheduledTrainReference> scheduledTrains;
             private readonly int dispatchedIdx;
+            private readonly bool sorted;
 
             public SavedTimetable(Timetable timetable)
             {
+                scheduledTrains = timetable.scheduledTrains.Select (train => new ScheduledTrain.SavedScheduledTrainReference (train)).ToList ();
                 dispatchedIdx = timetable.dispatchedIdx;
+                sorted = timetable.sorted;
             }
 
             public void Load(Timetable timetable)
             {
+                timetable.scheduledTrains = scheduledTrains.Select (train => train.Load ()).ToList ();
                 timetable.dispatchedIdx = dispatchedIdx;
+                timetable.sorted = sorted;
             }
         }
     }
