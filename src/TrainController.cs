@@ -77,7 +77,8 @@ namespace Game
                     trainController.TrainHistory[GameController.ScheduledTrainRepository.GetTrainByName(entry.Key.ReportingNumber)] = entry.Value;
                 });
                 trainController.waitingForTrack = waitingForTrack.Select(train => train.Load()).ToList();
-                trainController.trains.ForEach(train =>
+                // An ad-hoc train (a detached locomotive) was never in the history, so it stays out.
+                trainController.trains.Where(train => !train.AdHoc).ToList().ForEach(train =>
                 {
                     trainController.TrainHistory[train.Schedule] = train;
                 });
@@ -101,6 +102,7 @@ namespace Game
             private readonly SavedNodeReference head;
             private readonly ScheduledTrain.SavedScheduledTrainReference schedule;
             private readonly List<Vehicle.SavedVehicle> savedVehicles;
+            private readonly bool adHoc;
 
             public SavedTrainFull(Train.Train train)
             {
@@ -114,6 +116,7 @@ namespace Game
                 head = new SavedNodeReference(train.Head);
                 savedVehicles = train.Vehicles.Select(vehicle => new Vehicle.SavedVehicle(vehicle)).ToList();
                 schedule = new ScheduledTrain.SavedScheduledTrainReference(train.Schedule);
+                adHoc = train.AdHoc;
             }
 
             public Train.Train Load(BoardTrain boardTrain)
@@ -127,6 +130,7 @@ namespace Game
                 train.Stops = stops.Select(stop => stop.Load()).ToList();
                 train.CurrentVelocity = currentVelocity;
                 train.Schedule = schedule.Load();
+                train.AdHoc = adHoc;
                 // If the saved node no longer exists the train is kept with no occupied nodes
                 // instead of failing the whole load.
                 if (head.GetNode() == null)
@@ -539,6 +543,7 @@ namespace Game
             newTrain.HeadPosition = newHeadPosition;
             newTrain.CurrentVelocity = train.CurrentVelocity;
             newTrain.AdHoc = true;
+            GameController.ScheduledTrainRepository.AddTrain(newTrain.Schedule);
 
             train.HeadPosition = newTrainHeadPosition;
             train.Vehicles.Remove(locomotive);

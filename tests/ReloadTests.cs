@@ -25,6 +25,25 @@ namespace Tests
             Assert.Contains("Trains to dispatch: 12", output.After("show", 3));
             Assert.Contains("Os2621: Node:Track:30:10-35:10", output.After("trains", 4));
             Assert.Contains("Co2281: ", output.After("trains", 4));
+
+            // a signal released by a second route is free after the reload, so a third route sets
+            var released = Play.Run("load level1", "button Continue", "key Space", "key Space", "wait 3",
+                "point Node:Semaphore:5:10", "click", "point Node:Track:30:7-35:7", "click", "wait 9",
+                "point Node:Semaphore:5:10", "click", "point Node:Track:30:10-35:10", "click", "wait 5", "reload",
+                "point Node:Semaphore:5:10", "click", "point Node:Track:30:9-35:9", "click", "nodes 30:9-35:9");
+            Assert.Contains("Node:Track:30:9-35:9: Allocated", released.After("nodes 30:9-35:9"));
+
+            // a detached locomotive is reloaded where it stood and still couples back
+            var detached = Play.Run("load level1", "button Continue", "key Space", "key Space", "wait 1.4",
+                "point Node:Semaphore:5:10", "click", "point Node:Track:30:7-35:7", "click", "wait 9.9",
+                "point train Os1811", "click right", "click", "button Detach", "reload", "trains", "wait 2", "show",
+                "point train Lo000", "click right", "wait 0.5", "point Node:Semaphore:30:7", "click",
+                "point Node:Track:30:7-35:7", "click", "wait 5", "trains");
+            Assert.DoesNotContain("Error", detached);
+            Assert.Contains("Lo000: Node:Track:30:7-35:7 at 302.2", detached.After("trains", 1));
+            Assert.Contains("Trains to dispatch: 13", detached.After("show"));
+            Assert.DoesNotContain("Lo000", detached.After("trains", 2));
+            Assert.Contains("Os2621: Node:Track:30:7-35:7", detached.After("trains", 2));
         }
 
         [Fact]

@@ -72,12 +72,12 @@ namespace Game.Railroad
         }
 
         /// <summary>
-        /// Only the first reserved path containing the node is updated. The path is forgotten once
-        /// all its nodes have been released.
+        /// Only the first reserved path still holding the node is updated. The path is forgotten
+        /// once all its nodes have been released.
         /// </summary>
         public void DeallocateNode(Node node)
         {
-            var path = createdPaths.FirstOrDefault(p => p.Route.Contains(node));
+            var path = createdPaths.FirstOrDefault(p => p.Route.Contains(node) && !p.Deallocated.Contains(node));
             if (path == null)
             {
                 return;
