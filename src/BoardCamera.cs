@@ -11,6 +11,7 @@ public class BoardCamera : MonoBehaviour
     public float moveSpeedMaxZoom;
 
     private int? trackPixelHeight;
+    private Vector3 panRemainder;
 
     public static float Zoom
     {
@@ -41,16 +42,21 @@ public class BoardCamera : MonoBehaviour
         var translate = new Vector3(xDelta, 0, zDelta).normalized;
         float stepCount = Mathf.Max(Mathf.Abs(xDelta), Mathf.Abs(zDelta));
         // The direction is normalized, then scaled by the larger axis input, so a diagonal move is
-        // never faster than a full press on one axis.
-        float speed = Mathf.Lerp(moveSpeedMinZoom, moveSpeedMaxZoom, Zoom) * stepCount * Time.deltaTime;
-        CameraPosition = PixelPerfectPosition(CameraPosition + translate * speed);
+        // never faster than a full press on one axis. The speed goes from moveSpeedMinZoom at the
+        // smallest zoom (4 pixels per track) to moveSpeedMaxZoom at the largest (1 pixel per track).
+        float zoomLevel = Mathf.InverseLerp(OrtographicSizeForTrackWidth(4), OrtographicSizeForTrackWidth(1), Zoom);
+        float speed = Mathf.Lerp(moveSpeedMinZoom, moveSpeedMaxZoom, zoomLevel) * stepCount * Time.deltaTime;
+        // What the snapping drops is kept for the next step, so moves smaller than the grid add up.
+        Vector3 position = CameraPosition + panRemainder + translate * speed;
+        CameraPosition = PixelPerfectPosition(position);
+        panRemainder = position - CameraPosition;
     }
 
 
     private void AdjustZoom (float delta) {
-        // The pixel height is read from the current zoom only on the first zoom step and
-        // truncated, then kept here between steps.
-        trackPixelHeight = trackPixelHeight ?? (int)TrackPixelHeight(Zoom);
+        // The pixel height is read from the current zoom on each step, since a level load resets
+        // the zoom.
+        trackPixelHeight = (int)Math.Round(TrackPixelHeight(Zoom));
         trackPixelHeight += Math.Sign(delta);
 
         // Zoom is limited to 1 to 4 pixels per track, the range the alignment table below handles
@@ -121,11 +127,11 @@ public class BoardCamera : MonoBehaviour
     private static float OrtographicSizeForTrackWidth(int trackWidth) {
         // Inverse of TrackPixelHeight. Example: screen height 1080 and 2 px gives 1080 * 4 / 2 =
         // 2160.
-        return Screen.currentResolution.height * 8f / 2f / trackWidth;
+        return Screen.height * 8f / 2f / trackWidth;
     }
 
     public static float TrackPixelHeight(float orthographicSize)
     {
-        return Screen.currentResolution.height * 8f / 2f / orthographicSize;
+        return Screen.height * 8f / 2f / orthographicSize;
     }
 }

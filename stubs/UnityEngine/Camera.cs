@@ -3,18 +3,11 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public struct Resolution
-    {
-        public int height;
-    }
-
     public static class Screen
     {
         public static int width => 1920;
 
         public static int height => 1080;
-
-        public static Resolution currentResolution => new Resolution { height = height };
     }
 
     public class Camera : Behaviour

@@ -162,6 +162,8 @@ namespace UnityEngine
         public static float Clamp01(float value) => Clamp(value, 0, 1);
 
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+
+        public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0;
     }
 
     public struct Bounds
