@@ -77,9 +77,8 @@ namespace Game.Board
 
 
             // Bounds are read after Finish, so the collider follows the mesh just built.
-            Renderer r = GetComponent<Renderer>();
-            Vector3 center = r.bounds.center;
-            Vector3 size = r.bounds.size;
+            Vector3 center = mesh.bounds.center;
+            Vector3 size = mesh.bounds.size;
             // The line is thin, so the collider gets 80 extra units of depth to make it clickable.
             size.z += 80f;
             customCollider.center = center;

@@ -125,7 +125,7 @@ namespace Game.Board
 
         private void SetElevation(float elevation)
         {
-            Vector3 position = transform.position;
+            Vector3 position = transform.localPosition;
             position.y = elevation;
             transform.localPosition = position;
         }

@@ -129,9 +129,7 @@ namespace Game.Board
 
         private void setElevation(float elevation)
         {
-            // The world position is read but written as the local position. The two only agree
-            // while the parent sits at the origin with no rotation or scale.
-            var position = transform.position;
+            var position = transform.localPosition;
             position.y = elevation;
             transform.localPosition = position;
         }

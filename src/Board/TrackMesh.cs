@@ -130,12 +130,11 @@ namespace Game.Board
 
         private void TriangulateFinish()
         {
-            var boxRenderer = GetComponent<Renderer>();
-            var center = boxRenderer.bounds.center;
-            var size = boxRenderer.bounds.size;
-            // The collider's z depth is fixed at 96 so the flat track can be hit regardless of its
-            // mesh depth.
-            size.z = 96.0f;
+            var center = mesh.bounds.center;
+            var size = mesh.bounds.size;
+            // The collider's z depth is at least 96 so the flat track can be hit regardless of its
+            // mesh depth, and a track running along z keeps its whole length.
+            size.z = Mathf.Max(size.z, 96.0f);
             customCollider.center = center;
             customCollider.size = size;
         }
