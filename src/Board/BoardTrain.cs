@@ -111,9 +111,9 @@ namespace Game.Board
         private Vector3? DeterminePosition(List<TrackOverlay> trackOverlays)
         {
             Vector3? position = null;
-            // Heading East, the front is the last point of the last overlay; heading West, it is
-            // the first point of the first overlay, because overlays are reversed for West.
-            var frontTrackOverlay = this.Train.Direction == RailroadDirection.East ? trackOverlays.LastOrDefault() : trackOverlays.FirstOrDefault();
+            // Runs are listed from the head, so the front is in the first overlay: heading East it is
+            // the last point, because overlays built westward are reversed; heading West the first.
+            var frontTrackOverlay = trackOverlays.FirstOrDefault();
             if (frontTrackOverlay != null && frontTrackOverlay.Overlay.Any())
             {
                 position = this.Train.Direction == RailroadDirection.East ? frontTrackOverlay.Overlay.LastOrDefault() : frontTrackOverlay.Overlay.FirstOrDefault();
@@ -235,12 +235,13 @@ namespace Game.Board
         private List<Vector3> ConstructTrackOverlay(List<Node> nodesToOverlay, float offset, float length, RailroadDirection overlayDirection)
         {
             // Autoblock and sink heads have no drawable points. The part of the run lying on them
-            // is cut from the length and drawing starts at the next node. A run that lies wholly
-            // on them returns null.
+            // is cut from the length, a run starting past them keeps the rest of its offset, and
+            // drawing starts at the next node. A run that lies wholly on them returns null.
             if (nodesToOverlay.First() is AutoBlock || nodesToOverlay.First() is Sink)
             {
-                length -= nodesToOverlay.First().Length - offset;
-                offset = 0;
+                var onHead = Mathf.Max(nodesToOverlay.First().Length - offset, 0);
+                length -= onHead;
+                offset -= nodesToOverlay.First().Length - onHead;
                 nodesToOverlay = nodesToOverlay.GetRange(1, nodesToOverlay.Count - 1);
                 if (length < 0)
                 {
@@ -266,13 +267,15 @@ namespace Game.Board
                 var distance = (nextPoint - currentPoint).magnitude;
 
                 // The first phase consumes the offset segment by segment until the start point is
-                // found. Once started, the same segment's remainder counts toward the length.
+                // found. Once started, the same segment's remainder counts toward the length; an
+                // offset ending on the segment's end leaves none, so counting starts on the next.
                 if (!overlaySnapHasStarted)
                 {
                     if (colloectedLength == distance)
                     {
                         overlay.Add(nextPoint);
                         overlaySnapHasStarted = true;
+                        continue;
                     }
                     if (colloectedLength < distance)
                     {
