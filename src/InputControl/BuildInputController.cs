@@ -23,6 +23,11 @@ namespace InputControl
         public void Disable()
         {
             disabled = true;
+            if (highligtedCell != null)
+            {
+                highligtedCell.MouseExit();
+                highligtedCell = null;
+            }
         }
 
         public void Enable()
@@ -90,6 +95,12 @@ namespace InputControl
                         }  
                     }
                 }
+            }
+            else if (highligtedCell != null)
+            {
+                // Off the grid the cell is left, so coming back to it enters it again.
+                highligtedCell.MouseExit();
+                highligtedCell = null;
             }
         }
 

@@ -616,14 +616,15 @@ namespace Game.Board.Build
             {
                 RailroadDirection direction;
                 // columnStep < 0 means the destination lies at a larger column, so further track
-                // continues East. Every other case continues West.
+                // continues East; so does vertical track toward a larger row, which East searches.
+                // Every other case continues West.
                 if (columnStep < 0)
                 {
                     direction = RailroadDirection.East;
                 }
-                else if (rowStep < 0)
+                else if (rowStep < 0 && columnStep == 0)
                 {
-                    direction = RailroadDirection.West;
+                    direction = RailroadDirection.East;
                 }
                 else
                 {
