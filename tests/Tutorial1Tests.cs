@@ -53,6 +53,16 @@ namespace Tests
         }
 
         [Fact]
+        public void RightClickOnALongDiagonalTrackAwayFromItsMiddleKeepsRouting()
+        {
+            // level1's track from Central to Iron Falls runs down eight rows
+            var output = Play.Run("load level1", "point Node:Semaphore:35:10", "click",
+                "point 5184 768", "click right", "nodes Track:67:2");
+
+            Assert.Contains("Node:Track:67:2-72:2: Free, active, PossibleRouteDestination", output.After("nodes Track:67:2"));
+        }
+
+        [Fact]
         public void RightClickOnASignalDeletesTheNextSectionOfItsRoute()
         {
             var output = Play.Run("button Continue", "nodes Semaphore:4:3",
@@ -107,13 +117,19 @@ namespace Tests
         public void WasdMoveAndTheWheelZoomsTheCamera()
         {
             var output = Play.Run("point 1632 288", "hold D", "wait 0.5", "release D", "point 1632 288",
-                "hold W", "wait 0.5", "release W", "point 1632 288", "scroll 1", "point 1632 288");
+                "hold A", "wait 0.5", "release A", "point 1632 288",
+                "hold W", "wait 0.5", "release W", "point 1632 288", "scroll 1", "point 1632 288",
+                "load level1", "scroll 1", "point 1632 288");
 
             var positions = output.Split("> point 1632 288\n");
             Assert.Contains("mouse at 975 567", positions[1]);
-            Assert.Contains("mouse at 615 567", positions[2]);
-            Assert.Contains("mouse at 615 207", positions[3]);
-            Assert.Contains("mouse at 445 41", positions[4]);
+            Assert.Contains("mouse at 767 567", positions[2]);
+            // as far back as forth
+            Assert.Contains("mouse at 975 567", positions[3]);
+            Assert.Contains("mouse at 975 359", positions[4]);
+            Assert.Contains("mouse at 985 269", positions[5]);
+            // the level load resets the zoom to 2 px per track, and the wheel goes on from there
+            Assert.Contains("mouse at 283 437", positions[6]);
         }
     }
 }
