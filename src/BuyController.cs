@@ -29,7 +29,8 @@ namespace Game
             if (typeToBuy == TypeToBuy.Platform)
             {
                 // Nodes active before buy mode are remembered so SwitchFromBuyMode can turn them
-                // back on.
+                // back on; all are turned off before any is offered, so a neighbour switched on
+                // below is neither remembered nor turned off again.
                 GameBoard.Nodes.ForEach(node =>
                 {
                     if (node.Active)
@@ -37,19 +38,19 @@ namespace Game
                         activatedNodes.Add(node);
                     }
 
+                    node.Active = false;
+                });
+                GameBoard.Nodes.ForEach(node =>
+                {
                     var track = node as Track;
-                    if (track != null && track.Station != null && !track.Active)
+                    if (track != null && track.Station != null && !activatedNodes.Contains(track))
                     {
                         // An unbought station track is activated together with both neighbours so
-                        // it can be selected; every other node is turned off.
+                        // it can be selected; every other node stays off.
                         track.Active = true;
                         track.GetBoardNode().PossibleToBuy();
                         track.East.Active = true;
                         track.West.Active = true;
-                    }
-                    else
-                    {
-                        node.Active = false;
                     }
                 });
             }
