@@ -56,23 +56,31 @@ namespace Game.Hud {
         public void ContinueClicked() {
             Debug.Log("Modal Continue clicked");
             Disable();
-            if (ContinueAction != null) {
-                ContinueAction.Invoke();
-                ContinueAction = null;
+            // The action is dropped before it runs, so a dialog it opens keeps its own action and
+            // the clock stays stopped while that dialog is shown.
+            var continueAction = ContinueAction;
+            ContinueAction = null;
+            if (continueAction != null) {
+                continueAction.Invoke();
             }
 
-            TimeController.TimeNormal();
+            if (!IsEnabled()) {
+                TimeController.TimeNormal();
+            }
         }
 
         public void SkipClicked() {
             Debug.Log("Modal Skip clicked");
             Disable();
-            if (SkipAction != null) {
-                SkipAction.Invoke();
-                SkipAction = null;
+            var skipAction = SkipAction;
+            SkipAction = null;
+            if (skipAction != null) {
+                skipAction.Invoke();
             }
 
-            TimeController.TimeNormal();
+            if (!IsEnabled()) {
+                TimeController.TimeNormal();
+            }
         }
     }
 }
