@@ -67,7 +67,7 @@ namespace Game {
             var trainsRemains = TrainController.TrainsToDispatchCount();
             timetableInfo.SetRemainingTrains(trainsRemains);
 
-            if (!LevelController.CurrentLevel.IsEndless && trainsRemains == 0) {
+            if (LevelController.CurrentLevel != null && !LevelController.CurrentLevel.IsEndless && trainsRemains == 0) {
                 ShowNextLevelDialog();
             }
         }
@@ -108,7 +108,7 @@ namespace Game {
         }
 
         public void ShowNextLevelDialog(long milis) {
-            Invoke("ShowNextLevelDialog", milis);
+            Invoke("ShowNextLevelDialog", milis / 1000f);
         }
 
         public void ShowGameOverDialog() {
@@ -228,12 +228,11 @@ namespace Game {
         public void Load(string saveName = "savedGame") {
             createRepositories();
             var bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            var file =
+            using var file =
                 File.OpenRead(System.IO.Path.Combine(Application.persistentDataPath, saveName + ".gd"));
             var saved = (SavedGame) bf.Deserialize(file);
 
             saved.Load(this);
-            file.Close();
         }
 
         public void LoadNextLevel() {

@@ -124,8 +124,9 @@ namespace Game.Level
                 // behind.
                 detachedTrainTrack = track;
                 step++;
-                // TrainStopped stays subscribed here; steps 6 to 10 are advanced by other events,
-                // and no branch matches those values.
+                // TrainStopped is dropped here, as steps 6 to 10 are advanced by other events;
+                // TrainAttached subscribes it again for the final stop.
+                EventManager.StopListening("trainStopped", TrainStopped);
                 EventManager.StartListening("trainDetached", TrainDetached);
             }
             else if (step == 11 && track.Station.LevelChar == 'f' && train.Schedule.ReportingNumber == "Os1001")
@@ -135,7 +136,7 @@ namespace Game.Level
                     "Good! Now you can use shunting to modify the trains composition. Let's proceed to another level.");
                 EventManager.StopListening("trainStopped", TrainStopped);
 
-                gameController.ShowNextLevelDialog(5);
+                gameController.ShowNextLevelDialog(5000);
             }
         }
 
