@@ -162,11 +162,11 @@ namespace Game.Hud
 
         /// <summary>
         /// One point when the train uses a different track than scheduled, except at non-stop and
-        /// terminus visits.
+        /// terminus visits and where no track is scheduled (any platform will do).
         /// </summary>
         static int ComputeBadPlatformPenalty(Train.Train train, StationVisit actualStop, StationVisit scheduledStop)
         {
-            if (actualStop.Track.Equals(scheduledStop.Track) || scheduledStop.NonStop || scheduledStop.Terminus)
+            if (scheduledStop.Track == null || actualStop.Track.Equals(scheduledStop.Track) || scheduledStop.NonStop || scheduledStop.Terminus)
                 return 0;
 
             Debug.Log("Bad platform for train " + train.Schedule.ReportingNumber);

@@ -88,8 +88,8 @@ namespace Game.Hud
 
         public void OpenTrainDetail()
         {
-            // Requires a message on display; displayedMessage is null between messages.
-            if (displayedMessage.Train == null)
+            // Nothing opens between messages, when displayedMessage is null.
+            if (displayedMessage == null || displayedMessage.Train == null)
                 return;
             DetailPanel.ShowTrain(displayedMessage.Train);
         }
