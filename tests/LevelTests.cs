@@ -150,5 +150,23 @@ namespace Tests
             Assert.Contains("Os5109: Node:Track:67:2-72:2", trains[2]);
             Assert.Contains("Co2281: Node:AutoBlock:32:2 at 2971.7, 0 km/h, East, stop reasons: Semaphore", trains[2]);
         }
+
+        /// <summary>
+        /// The detached locomotive runs on to the platform's east end; Os2512, shunted in from the
+        /// east, stops against it with its tail still outside and is not coupled.
+        /// </summary>
+        [Fact]
+        public void ATrainShuntedInFromTheEastIsNotCoupledWhileItsTailIsOutside()
+        {
+            var output = Play.Run("load level1", "button Continue", "key Space", "key Space", "wait 1.4",
+                "point Node:Semaphore:5:10", "click", "point Node:Track:30:7-35:7", "click", "wait 9.9",
+                "point train Os1811", "click right", "click", "button Detach", "point 3000 1400", "click right", "wait 2",
+                "point Node:Semaphore:60:10", "click", "hold LeftControl", "wait 0.1", "point 2960 672", "click",
+                "release LeftControl", "wait 8", "trains");
+
+            Assert.Contains("Os2512: Node:Track:30:7-35:7 at 3.2, 0 km/h, West, stop reasons: Train", output.After("trains"));
+            Assert.Contains("Lo000: Node:Track:30:7-35:7 at 440.9, 0 km/h, East", output.After("trains"));
+            Assert.DoesNotContain("Error", output);
+        }
     }
 }

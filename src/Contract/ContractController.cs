@@ -279,7 +279,7 @@ namespace Game.Contract
         private static TimeSpan Ceil(TimeSpan baze, TimeSpan offset)
         {
             var entered = baze + offset;
-            return new TimeSpan(entered.Hours, entered.Minutes + 1, 0);
+            return TimeSpan.FromTicks(new TimeSpan(entered.Hours, entered.Minutes + 1, 0).Ticks % TimeSpan.TicksPerDay);
         }
 
         /// <summary>

@@ -57,8 +57,10 @@ namespace Game.Contract
             if (random.NextDouble() < 0.5 || originStation == destinationStation)
             {
                 Station midStation;
-                // Retries until the drawn station is neither origin nor destination. This never
-                // ends if no other eligible inner station exists.
+                // Retries until the drawn station is neither origin nor destination. With no other
+                // eligible inner station there is no contract; the caller draws another.
+                if (contractController.GameBoard.Stations.Values.All(s => s.IsBorder || !s.Weights.ContainsKey(TrainType.FREIGHT) || s.Weights[TrainType.FREIGHT] == 0 || s == originStation || s == destinationStation))
+                    return null;
                 do
                 {
                     midStation = RandomStation(false, TrainType.FREIGHT);

@@ -126,7 +126,7 @@ namespace Game.Level
         /// </summary>
         internal static ScheduledTrain CentralToEast(string reportingNumber, TimeSpan beginTime)
         {
-            return new ScheduledTrainBuilder(reportingNumber, beginTime, RailroadDirection.West)
+            return new ScheduledTrainBuilder(reportingNumber, beginTime, RailroadDirection.East)
                 .WithStop(central, 3)
                 .WithTransit(central2EastDuration)
                 .WithStop(eastEnd, 2)

@@ -139,10 +139,10 @@ namespace Game.Railroad
                     beingVisited.Node.GetDirections(beingVisited.Previous.Node)
                         .Where(node => !visited.Contains(node))
                         .ForEach(node => {
-                            // A null direction still reaches the SearchTreeNode constructor, which
-                            // throws.
+                            // A null direction is skipped; the SearchTreeNode constructor would throw.
                             if(node == null) {
                                 Debug.LogWarning(beingVisited.Node.Name + " contains null neighboard from GetDirections from " + beingVisited.Previous.Node.Name);
+                                return;
                             }
                             todo.Enqueue(new SearchTreeNode(node, beingVisited));
                         });
@@ -154,6 +154,8 @@ namespace Game.Railroad
 
         public void Build(Interlocking interlocking, HashSet<Node> nodes)
         {
+            // Paths from the origins of an earlier call are already in the interlocking.
+            origins.Clear();
             foreach (var node in nodes)
             {
                 if (!allNodes.Contains(node))

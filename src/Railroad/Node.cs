@@ -112,8 +112,8 @@ namespace Game.Railroad
         /// <summary>
         /// Walks ahead from this node in the given direction. The first offset metres are skipped,
         /// then segments are collected until the distance is used up. Example: offset 300 on a 1000
-        /// m node gives one 700 m segment. Nodes fully inside the offset are not returned. A null
-        /// neighbour ends the walk early.
+        /// m node and distance 700 or more give one 700 m segment. Nodes fully inside the offset
+        /// are not returned. A null neighbour ends the walk early.
         /// </summary>
         public List<Segment> SegmentsAhead(float offset, float distance, RailroadDirection direction)
         {
@@ -145,7 +145,7 @@ namespace Game.Railroad
                     }
                     else
                     {
-                        segmentLength = nodeLength - leftOffset;
+                        segmentLength = Math.Min(leftDistance, nodeLength - leftOffset);
                         leftOffset = 0;
                     }
                 }

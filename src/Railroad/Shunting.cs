@@ -62,9 +62,9 @@ namespace Game.Railroad
                     // to the western one; equal velocities never couple.
                     if (t2.VelocityToEast - t1.VelocityToEast >= 0)
                         return empty;
-                    // A span touching position 0 is a train still partly outside the track, so it
-                    // is not coupled yet.
-                    if (t1.WestEnd == 0 || t2.EastEnd == 0)
+                    // A span touching a track end (0 or the track length) is a train still partly
+                    // outside the track, so it is not coupled yet.
+                    if (t1.WestEnd == 0 || t2.EastEnd == Track.Length)
                         return empty;
                     return new List<Game.Train.Train[]>() { new[] { t1.Train, t2.Train } };
                 })

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Game.Board;
 using Game.Contract;
 
@@ -53,9 +54,9 @@ namespace Game.Railroad
 
         public StationBuilder AddWeight(TrainType trainType, string weight)
         {
-            // Parsed with the current culture, so a decimal separator may parse differently
-            // between locales; repeated types overwrite.
-            this.Weights[trainType] = double.Parse(weight);
+            // Parsed with the invariant culture, so the level files read alike in every locale;
+            // repeated types overwrite.
+            this.Weights[trainType] = double.Parse(weight, CultureInfo.InvariantCulture);
             return this;
         }
 

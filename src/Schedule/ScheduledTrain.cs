@@ -465,9 +465,10 @@ namespace Game.Schedule
             }
 
             // Sorting is deferred until first use after the list changes, so adding many trains
-            // costs one sort.
+            // costs one sort. Only the trains not handed out yet are sorted, so the dispatch index
+            // still points past the dispatched ones; a train added late comes next.
             if(!sorted){
-                scheduledTrains.Sort ((t1, t2) => t1.PrepareTime.CompareTo(t2.PrepareTime));
+                scheduledTrains.Sort (dispatchedIdx + 1, scheduledTrains.Count - dispatchedIdx - 1, Comparer<ScheduledTrain>.Create ((t1, t2) => t1.PrepareTime.CompareTo(t2.PrepareTime)));
                 sorted = true;
             }
 
