@@ -59,7 +59,9 @@ namespace Game.Contract
                 Station midStation;
                 // Retries until the drawn station is neither origin nor destination. With no other
                 // eligible inner station there is no contract; the caller draws another.
-                if (contractController.GameBoard.Stations.Values.All(s => s.IsBorder || !s.Weights.ContainsKey(TrainType.FREIGHT) || s.Weights[TrainType.FREIGHT] == 0 || s == originStation || s == destinationStation))
+                if (contractController.GameBoard.Stations.Values
+                    .All(s => s.IsBorder || !s.Weights.ContainsKey(TrainType.FREIGHT) || s.Weights[TrainType.FREIGHT] == 0
+                        || s == originStation || s == destinationStation))
                     return null;
                 do
                 {

@@ -474,10 +474,12 @@ namespace Game.Schedule
 
             if (dispatchedIdx == scheduledTrains.Count - 1)
             {
-                // we moved back from the last stop to first, so reset timetable
+                // we moved back from the last stop to first, so reset timetable; the next call
+                // sorts the whole day again
                 if (timeOfDay < previousTimeOfDay)
                 {
                     dispatchedIdx = -1;
+                    sorted = false;
                 } else
                 {
                     // all trains dispatched
